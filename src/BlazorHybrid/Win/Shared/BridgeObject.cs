@@ -1,0 +1,12 @@
+using System;
+using System.Runtime.InteropServices;
+
+using System.Windows.Threading;
+
+namespace BlazorHybrid.Win.Shared
+{
+    public class BridgeObject
+    {
+        public string MacAdress { get; set; } = Guid.NewGuid().ToString();
+    }
+}
