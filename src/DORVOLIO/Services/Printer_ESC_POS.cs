@@ -555,8 +555,7 @@ namespace DORVOLIO.Services
             string codepage = Chr(11);//CP11
             // The order of these calls does not matter, because the replacement text only holds
             // ASCII and never one of the searched characters. Characters not listed, such as the
-            // capital accented vowels, pass through unchanged. ü and Ü both map to 94 in set 9, so
-            // they print the same.
+            // capital accented vowels, pass through unchanged.
             strOutputData = ConvertESTo437(strOutputData, "á", 64, 11);//@
             strOutputData = ConvertESTo437(strOutputData, "é", 94, 11);//^
             strOutputData = ConvertESTo437(strOutputData, "í", 123, 11);//{
@@ -567,7 +566,7 @@ namespace DORVOLIO.Services
             strOutputData = ConvertESTo437(strOutputData, "¡", 91, 11);//[
             strOutputData = ConvertESTo437(strOutputData, "¿", 93, 11);//]
             strOutputData = ConvertESTo437(strOutputData, "ç", 92, 1);
-            strOutputData = ConvertESTo437(strOutputData, "ü", 94, 9);//^
+            strOutputData = ConvertESTo437(strOutputData, "ü", 126, 9);//~
             strOutputData = ConvertESTo437(strOutputData, "Ü", 94, 9);//^
             return strOutputData;
         }
@@ -611,9 +610,8 @@ namespace DORVOLIO.Services
             {
                 if (printer.IndexOf(@":", System.StringComparison.Ordinal) > 0)
                 {
-                    // The text after the first ':' becomes the port. Because of ToInt16, ports
-                    // above 32767 throw and come back as an ERR string.
-                    port = Convert.ToInt16(printer.Split(':')[1]);
+                    // The text after the first ':' becomes the port.
+                    port = Convert.ToInt32(printer.Split(':')[1]);
                     printer = printer.Split(':')[0];
                 }//如果是域名则
                 IPEndPoint ep = null;
@@ -1307,6 +1305,7 @@ namespace DORVOLIO.Services
                 catch
                 {
                 }
+                Intialize += Prn_Lines;
 
                 // The NV logo command goes after the body, so the stored logo prints at the end.
                 if (prnTicketFootNvLogo)
