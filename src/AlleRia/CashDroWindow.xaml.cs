@@ -9,8 +9,6 @@ using System.Runtime.CompilerServices;
 using Prism.Commands;
 using System.Timers;
 using static CashDro.纸币数量;
-using Domain.Services.Implementation;
-using Joven.Services.Entity;
 using System.Windows.Threading;
 using AlleRia;
 using System.Windows.Controls.Primitives;
@@ -208,6 +206,7 @@ namespace AlleRia
         /// </summary>
         public async Task FormClosing()
         {
+            Config.Save();
             if (dataService.RunningOperationId != null && dataService.IsPaying)
             {
                 await dataService.放弃交易(dataService.RunningOperationId);

@@ -7,6 +7,10 @@ namespace AlleRia
         /// <summary>
         /// Opened by right-clicking the main window's title bar or border.
         /// </summary>
-        public ConfigWindow() => InitializeComponent();
+        public ConfigWindow()
+        {
+            InitializeComponent();
+            Closed += (s, e) => DORVOLIO.Services.Config.Create().Save();
+        }
     }
 }

@@ -9,7 +9,6 @@ using DORVOLIO.Services;
 using System;
 using BlazorHybrid.Win.Shared;
 using CashDro;
-using DORVOLIO.Extensions;
 
 namespace AlleRia {
     /// <summary>

@@ -1,3 +1,4 @@
+using Newtonsoft.Json;
 using System;
 using System.Net.NetworkInformation;
 
@@ -31,6 +32,8 @@ namespace DORVOLIO.Services
             }
             return 0;
         }
+
+        public static string ObjectToJson(this object obj) => JsonConvert.SerializeObject(obj);
 
     }
 }
