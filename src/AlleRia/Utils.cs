@@ -32,8 +32,8 @@ namespace AlleRia
 
         public static void ShowCashDroAlert(IEnumerable<PieceLite> pieces)
         {
-            MsgBoxDS2("收银机零钱不足:\n" + string.Join("\n", pieces.Select(p => p.ToString())),
-                "Nivel bajo en el CashDro:\n" + string.Join("\n", pieces.Select(p => p.ToString())));
+            var list = string.Join("\n", pieces);
+            MsgBoxDS2("收银机零钱不足:\n" + list, "Nivel bajo en el CashDro:\n" + list);
         }
 
         public static string GetFirstMacAddress()

@@ -6,7 +6,7 @@ namespace DORVOLIO.Services
     /// </summary>
     public class PrinterTsc
     {
-        public const string LabelSize = "SIZE 40 mm,30 mm\r\nGAP 2 mm,0 mm\r\nCLS\r\n";
+        private const string LabelSize = "SIZE 40 mm,30 mm\r\nGAP 2 mm,0 mm\r\nCLS\r\n";
 
         private static string Text(int y, string text) => "TEXT 10," + y + ",\"TSS24.BF2\",0,1,1,\"" + text + "\"\r\n";
 
