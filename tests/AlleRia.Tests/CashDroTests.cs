@@ -69,6 +69,16 @@ namespace AlleRia.Tests
             }
         }
 
+        /// <summary>Waits, up to a generous bound, until the payment has started on the machine.</summary>
+        private async Task UnderWay()
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(20);
+            while (!dataService.IsPaying && DateTime.UtcNow < deadline)
+            {
+                await Task.Delay(20);
+            }
+        }
+
         [Fact]
         public async Task Connect_reads_the_devices_and_the_page_sees_the_status()
         {
@@ -113,7 +123,7 @@ namespace AlleRia.Tests
         {
             var (result, paid) = await Pay(100m, async () =>
             {
-                await Task.Delay(200);
+                await UnderWay();
                 Assert.True(dataService.IsPaying);
                 dataService.IsPaying = false;
             });
@@ -129,7 +139,7 @@ namespace AlleRia.Tests
         {
             var (result, paid) = await Pay(100m, async () =>
             {
-                await Task.Delay(200);
+                await UnderWay();
                 var id = dataService.RunningOperationId;
                 dataService.RunningOperationId = null;
 
