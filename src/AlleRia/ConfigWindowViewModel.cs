@@ -55,8 +55,9 @@ namespace AlleRia {
             });
 
             POSPrinters = Printer_ESC_POS.ListAllPorts();
-            var Printserver = new LocalPrintServer();
-            Printers = Printserver.GetPrintQueues().Select(v => v.Name);
+            using var Printserver = new LocalPrintServer();
+            using var queues = Printserver.GetPrintQueues();
+            Printers = queues.Select(v => v.Name).ToList();
             StartCommand = new DelegateCommand(
                 () => {
                     try {

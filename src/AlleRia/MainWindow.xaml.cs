@@ -21,6 +21,7 @@ namespace AlleRia {
         public string Titles { get; set; } = "AlleRia 中讯餐饮系统";
         public CashDroServices dataService { get; set; } = CashDroServices.Create();
         InitBlazorWebView initBlazorWebView;
+        bool closed;
         //WM_NCLBUTTONDOWN点击当前窗体
         const int WM_NCLBUTTONDOWN = 0x00A1;
         /// <summary>
@@ -60,7 +61,15 @@ namespace AlleRia {
             App.WebView = webView;
 
             Loaded += (s, e) => FormLoaded();
-            Closing += async (s, e) => await FormClosing();
+            // The first close is held until FormClosing has cancelled a running payment, then
+            // the window closes for real.
+            Closing += async (s, e) => {
+                if (closed) return;
+                e.Cancel = true;
+                await FormClosing();
+                closed = true;
+                _ = Dispatcher.InvokeAsync(Close);
+            };
             StateChanged += async (s, e) => await MainWindow_StateChangedAsync();
 
             var m = Utils.GetFirstMacAddress();

@@ -65,6 +65,8 @@ namespace AlleRia.Tests
             closed.Stop();
 
             Assert.StartsWith("ERR:", bridge.Print("127.0.0.1:" + port, "lost"));
+            // A serial port that is not there fails on the device-handle path.
+            Assert.StartsWith("ERR:COM9,", bridge.Print("COM9", "lost"));
         }
 
         [Fact]

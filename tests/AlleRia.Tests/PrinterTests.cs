@@ -58,6 +58,9 @@ namespace AlleRia.Tests
             }
 
             var logo = Latin1(Printer_ESC_POS.GetLogoBytes(path));
+            // The command-string form keeps every byte; PrintImage loads the file and wants 384 px.
+            Assert.Equal(logo, Printer_ESC_POS.GetLogo(path));
+            Assert.Throws<Exception>(() => new Printer_ESC_POS().PrintImage(path));
             File.Delete(path);
 
             // Scaled to 570 x 228 dots: ten bands of 570 columns of 3 bytes.

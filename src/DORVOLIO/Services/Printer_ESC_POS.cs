@@ -390,7 +390,7 @@ namespace DORVOLIO.Services
                         File.WriteAllText(PrnfilePath, commands, Encoding.GetEncoding("GB2312"));
                         // StartService waits for print.exe to exit, so this call blocks until the
                         // file is handed over.
-                        StartService("print.exe", " /D:" + printer + " " + PrnfilePath, Environment.SystemDirectory);
+                        StartService("print.exe", " /D:" + printer + " \"" + PrnfilePath + "\"", Environment.SystemDirectory);
                         return "OK";
 
                     }
@@ -441,7 +441,7 @@ namespace DORVOLIO.Services
                 if (hFile.IsInvalid)
                     return "ERR:打开端口异常";
                 // Buffer bytes go out before the command text.
-                FileStream stream = new FileStream(hFile, FileAccess.ReadWrite);
+                using FileStream stream = new FileStream(hFile, FileAccess.ReadWrite);
                 if (buffer != null) stream.Write(buffer, 0, buffer.Length);
                 if ((commands != null))
                 {
@@ -454,7 +454,7 @@ namespace DORVOLIO.Services
             }
             catch (Exception ex)
             {
-                return "没有连接打印机," + Environment.NewLine + "ERR: " + ex.Message;
+                return "ERR:没有连接打印机," + Environment.NewLine + ex.Message;
             }
 
 
@@ -526,7 +526,7 @@ namespace DORVOLIO.Services
                 catch (Exception ex)
                 {
                     if (ex.Message.StartsWith("ERR:"))
-                        throw new Exception(printer + "," + Environment.NewLine + ex.Message);
+                        throw;
                 }
                 // Only a null handle falls back to LPT1, which happens when the USB lookup
                 // produced nothing or an exception was swallowed. An invalid handle from the
@@ -639,7 +639,7 @@ namespace DORVOLIO.Services
                         return string.Format("ERR:code={0},message={1},printer={2}", 10001, message, printer);
                     }
                 }
-                Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                using Socket s = new Socket(ep.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
                 s.Connect(ep);
                 // The buffer goes before the commands. Null or whitespace-only commands are not
                 // sent.
@@ -1336,7 +1336,7 @@ namespace DORVOLIO.Services
         /// <param name="image"></param>
         public void PrintImage(string bitmapPath, Bitmap image = null)
         {
-            if (image == null || !File.Exists(bitmapPath)) return;
+            if (image == null && !File.Exists(bitmapPath)) return;
             if (image == null) image = new Bitmap(bitmapPath);
             int width = image.Width, height = image.Height;
             var pixels = new byte[width, height];  // pixels[x, y], set to 1 for black dot.
@@ -1416,7 +1416,7 @@ namespace DORVOLIO.Services
             string commands = "";
             if (!File.Exists(bitmapPath)) return null;
             var data = GetImageBytes(bitmapPath);
-            return commands + Encoding.UTF8.GetString(data);
+            return commands + Encoding.GetEncoding("iso-8859-1").GetString(data);
         }
         public static byte[] GetLogoBytes(string bitmapPath)
         {
@@ -1520,6 +1520,7 @@ namespace DORVOLIO.Services
                     subKeys = key.GetSubKeyNames();
                     for (int i = 0, loopTo = subKeys.GetLength(0) - 1; i <= loopTo; i++)
                     {
+                        key.Close();
                         key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\DeviceClasses\" + subKeys[i].ToString(), true);
                         if (key.SubKeyCount > 0)
                         {

@@ -238,7 +238,7 @@ namespace BlazorHybrid.Win.Shared
             var response = await JsonObjectAsync<CheckNewResponse>(CheckNew("FreeRes/alleria/AlleRia.exe"));
 
             var ver = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
-            DateTime CreationTimeLocal = System.IO.File.GetLastAccessTime(System.Reflection.Assembly.GetExecutingAssembly().Location);
+            DateTime CreationTimeLocal = System.IO.File.GetCreationTime(System.Reflection.Assembly.GetExecutingAssembly().Location);
 
             if ( response?.CreationTime != null && Convert.ToDateTime(response.CreationTime) > CreationTimeLocal)
                 return $"本地版本 {ver.Major}.{ver.Minor}.{ver.Build} - {CreationTimeLocal:MM-dd}, 可更新到:{ response?.Version} -{Convert.ToDateTime(response.CreationTime):MM-dd}";
@@ -278,7 +278,7 @@ namespace BlazorHybrid.Win.Shared
             if (newfile == null) newfile = oldfile.Replace(".exe", "Setup.exe");
             var back = oldfile.Replace(".exe", "") + "Last.exe";
 
-            WebClient webClient = new WebClient();
+            using WebClient webClient = new WebClient();
             if (System.IO.File.Exists(newfile))
             {
                 System.IO.File.Delete(newfile);
