@@ -618,7 +618,7 @@ namespace DORVOLIO.Services
                 // Names that are not IP addresses are resolved by DNS, and the first address is
                 // used. IP addresses are pinged first, and any status other than Success returns
                 // code 10001 without connecting.
-                if (!IsCorrenctIP(printer))
+                if (!IsCorrectIP(printer))
                 {
                     IPHostEntry ipHost = Dns.GetHostEntry(printer);
                     IPAddress[] arrIpAddr = ipHost.AddressList;
@@ -686,7 +686,7 @@ namespace DORVOLIO.Services
         /// </summary>
         /// <param name="strIP">要检测的IP字符串</param>
         /// <returns></returns>
-        public static bool IsCorrenctIP(string strIP)
+        public static bool IsCorrectIP(string strIP)
         {
             string pattern = @"(\d{1,2}|1 \d\d|2[0-4]\d|25[0-5])\.(\d{1,2}|1\d\d|2[0-4]\d|25[0-5])\.(\d{1,2}|1\d\d|2[0-4]\d|25[0-5])\.(\d{1,2}|1\d\d|2[0-4]\d|25[0-5])";
             // The pattern is not anchored, so a match anywhere inside the string counts.
@@ -1126,10 +1126,10 @@ namespace DORVOLIO.Services
 
             try
             {
-                string Intialize = InitializeD();
+                string ticket = InitializeD();
                 if (beep)
                 {
-                    Intialize += Beep(3, 1);
+                    ticket += Beep(3, 1);
                 }
 
                 string l1 = "";
@@ -1153,7 +1153,7 @@ namespace DORVOLIO.Services
                     {
                         case 0:
                             if (PrnHead1)
-                                Intialize += SetFontSize(PrinterName, prn_LPTFont);
+                                ticket += SetFontSize(PrinterName, prn_LPTFont);
 
                             // With PrnHead2WhenFac set, the second name prints only on TaxNoWW
                             // tickets.
@@ -1163,28 +1163,28 @@ namespace DORVOLIO.Services
                                     if (TaxNoWW)
                                     {
                                         if (!string.IsNullOrEmpty(PrinterName1))
-                                            Intialize += PrinterName1 + CRLF;
+                                            ticket += PrinterName1 + CRLF;
                                     }
                                 }
                                 else
                                 {
                                     if (!string.IsNullOrEmpty(PrinterName1))
-                                        Intialize += PrinterName1 + CRLF;
+                                        ticket += PrinterName1 + CRLF;
                                 }
                             // The Name line prints only on tax tickets or when PrnNifAlways is
                             // set.
                             if (TaxNoWW || PrnNifAlways)
                             {
-                                Intialize += Name + CRLF;
+                                ticket += Name + CRLF;
                             }
 
-                            Intialize += Address + "," + City + CRLF;
-                            Intialize += Postalcode + " " + Region+ CRLF;
+                            ticket += Address + "," + City + CRLF;
+                            ticket += Postalcode + " " + Region+ CRLF;
 
                             try
                             {
                                 if (Phone.Length != 0)
-                                    Intialize += "Tel_txt: " + Phone;
+                                    ticket += "Tel_txt: " + Phone;
                             }
                             catch (Exception ex)
                             {
@@ -1194,27 +1194,27 @@ namespace DORVOLIO.Services
                             try
                             {
                                 if (Fax.Length != 0)
-                                    Intialize += "  Fax_txt: " + Fax;
+                                    ticket += "  Fax_txt: " + Fax;
                             }
                             catch (Exception ex)
                             {
                                 // ignored
                             }
-                            Intialize += CRLF;
+                            ticket += CRLF;
 
-                            Intialize += l2 + CRLF;
-                            Intialize += "date_txt: " + ostr_datetime1;
+                            ticket += l2 + CRLF;
+                            ticket += "date_txt: " + ostr_datetime1;
                             if (ostr_datetime1 != ostr_date2)
                             {
                                 // When the dates differ, the time text is removed from the whole
                                 // header built so far, then " - " and the end date are appended.
-                                Intialize = Intialize.Replace(tmpTimeTxt, "") + "  -  " + ostr_date2;
+                                ticket = ticket.Replace(tmpTimeTxt, "") + "  -  " + ostr_date2;
                             }
                             break;
                         case 1:
                             //字体大小
                             if (PrnHead1)
-                                Intialize += GS + Chr(0x21) + Chr(Convert.ToInt32(prn_LPTFont)) + PrinterName + CRLF + Chr(0X1D) + Chr(0X21) + Chr(0);
+                                ticket += GS + Chr(0x21) + Chr(Convert.ToInt32(prn_LPTFont)) + PrinterName + CRLF + Chr(0X1D) + Chr(0X21) + Chr(0);
 
                             if (PrnHead2)
                             {
@@ -1223,13 +1223,13 @@ namespace DORVOLIO.Services
                                     if (TaxNoWW)
                                     {
                                         if (!string.IsNullOrEmpty(PrinterName1))
-                                        Intialize += PrinterName1 + CRLF;
+                                        ticket += PrinterName1 + CRLF;
                                     }
                                 }
                                 else
                                 {
                                     if (!string.IsNullOrEmpty(PrinterName1))
-                                        Intialize += PrinterName1 + CRLF;
+                                        ticket += PrinterName1 + CRLF;
                                 }
                             }
 
@@ -1237,7 +1237,7 @@ namespace DORVOLIO.Services
                         case 2:
                             //字体大小
                             if (PrnHead1)
-                                Intialize += GS + Chr(0x21) + Chr(Convert.ToInt32(prn_LPTFont)) + PrinterName + CRLF + Chr(0X1D) + Chr(0X21) + Chr(0);
+                                ticket += GS + Chr(0x21) + Chr(Convert.ToInt32(prn_LPTFont)) + PrinterName + CRLF + Chr(0X1D) + Chr(0X21) + Chr(0);
 
                             if (PrnHead2)
                             {
@@ -1246,26 +1246,26 @@ namespace DORVOLIO.Services
                                     if (TaxNoWW)
                                     {
                                         if (!string.IsNullOrEmpty(PrinterName1))
-                                            Intialize += PrinterName1 + CRLF;
+                                            ticket += PrinterName1 + CRLF;
                                     }
                                 }
                                 else
                                 {
                                     if (!string.IsNullOrEmpty(PrinterName1))
-                                        Intialize += PrinterName1 + CRLF;
+                                        ticket += PrinterName1 + CRLF;
                                 }
                             }
 
                             if (TaxNoWW || PrnNifAlways)
                             {
-                                Intialize += Name + CRLF;
+                                ticket += Name + CRLF;
                             }
 
                             break;
                         case 5:
                             break;
                     }
-                    Intialize += CRLF;//空一行
+                    ticket += CRLF;//空一行
                     /*********正文**************/
                 }
                 catch (Exception ex)
@@ -1291,7 +1291,7 @@ namespace DORVOLIO.Services
                     Details += CRLF + GS + "H2" + GS + "w" + Chr(2) + GS + "k" + Chr(BARCODE_CODE128) + Chr(ParkingBarcodeExitTxt.Length + 2) + Chr(123) + Chr(66) + ParkingBarcodeExitTxt;
                     ParkingBarcodeExitTxt = "";
                 }
-                Intialize += Details + CRLF;//正文+尾端空1行
+                ticket += Details + CRLF;//正文+尾端空1行
 
                 string Prn_Lines = "";
                 try
@@ -1305,21 +1305,21 @@ namespace DORVOLIO.Services
                 catch
                 {
                 }
-                Intialize += Prn_Lines;
+                ticket += Prn_Lines;
 
                 // The NV logo command goes after the body, so the stored logo prints at the end.
                 if (prnTicketFootNvLogo)
-                    Intialize = PrnNVlogo(Intialize);
+                    ticket = PrnNVlogo(ticket);
 
                 // The CutD(1) below binds to the one-parameter overload, because C# prefers the
                 // candidate that needs no defaulted argument. It therefore sends GS V 1 with no
                 // line byte, whereas Cut() passes two arguments and gets GS V 65 3.
                 if(!PrintLogo&& !PrintLogo)
-                Intialize = Intialize + "\r\n\r\n" + CutD(1);//末尾必须有 ESC CRLF ESC CRLF 才会切纸 
+                ticket = ticket + "\r\n\r\n" + CutD(1);//末尾必须有 ESC CRLF ESC CRLF 才会切纸 
 
                 // With a null buffer and PrintLogo set, the logo becomes the only buffer and is
                 // sent ahead of the ticket text.
-                string rev = Printer_ESC_POS.ESC_POS_Write(Intialize, printer, false, null, PrintLogo, PrintLogoFoot);
+                string rev = Printer_ESC_POS.ESC_POS_Write(ticket, printer, false, null, PrintLogo, PrintLogoFoot);
 
                 return rev;
             }

@@ -7,6 +7,6 @@ namespace BlazorHybrid.Win.Shared
 {
     public class BridgeObject
     {
-        public string MacAdress { get; set; } = Guid.NewGuid().ToString();
+        public string MacAddress { get; set; } = Guid.NewGuid().ToString();
     }
 }

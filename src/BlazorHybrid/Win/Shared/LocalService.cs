@@ -35,7 +35,7 @@ namespace BlazorHybrid.Win.Shared
         [ComVisible(true)]
         public class Bridge
         {
-            public string Func(string param) => $"Func返回 {param} {LocalService.obj.MacAdress}";
+            public string Func(string param) => $"Func返回 {param} {LocalService.obj.MacAddress}";
             public string Print(string printerName, string strOutputData)
             {
                 string str = string.Empty;
