@@ -165,7 +165,7 @@ namespace AlleRia {
                     // Calls 放弃交易 only when an operation is running and paying. The id is cleared
                     // in any case, and errors are ignored so closing continues.
                     if (dataService.RunningOperationId.HasValue && dataService.IsPaying) {
-                        var result = await dataService.放弃交易(dataService.RunningOperationId);
+                        await dataService.放弃交易(dataService.RunningOperationId);
                         dataService.IsPaying = false;
                     }
                     dataService.RunningOperationId = null;

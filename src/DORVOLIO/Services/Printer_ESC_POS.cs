@@ -200,7 +200,7 @@ namespace DORVOLIO.Services
                 strOutputData += encoding.GetString(new[] { (byte)29, (byte)40, (byte)107, (byte)4, (byte)0, (byte)49, (byte)65, (byte)(48 + model), (byte)0 });
                 strOutputData += encoding.GetString(new[] { (byte)29, (byte)40, (byte)107, (byte)3, (byte)0, (byte)49, (byte)67, (byte)size });
                 strOutputData += encoding.GetString(new[] { (byte)29, (byte)40, (byte)107, (byte)3, (byte)0, (byte)49, (byte)69, (byte)(48 + ec) });
-                strOutputData += encoding.GetString(new[] { (byte)29, (byte)40, (byte)107, (byte)p1, (byte)p2, (byte)49, (byte)80, (byte)48 });
+                strOutputData += encoding.GetString(new[] { (byte)29, (byte)40, (byte)107, p1, p2, (byte)49, (byte)80, (byte)48 });
                 strOutputData += Content;
                 strOutputData += encoding.GetString(new[] { (byte)29, (byte)40, (byte)107, (byte)3, (byte)0, (byte)49, (byte)81, (byte)48 });
             }
@@ -234,14 +234,13 @@ namespace DORVOLIO.Services
         }
         private static string intLowHigh(int input, int length)
         {
-            int maxInput = 256 << (length * 8) - 1;
             string prn_data = "";
 
             for (int i = 0; i <= length - 1; i++)
             {
                 // Low byte first. For example, 300 with length 2 gives the bytes 44, 1.
                 prn_data += Chr(input % 256);
-                input = System.Convert.ToInt32(input / 256);
+                input = input / 256;
             }
 
             return prn_data;
@@ -364,8 +363,7 @@ namespace DORVOLIO.Services
                 {
                     if (PrintLogo && File.Exists("logo.jpg"))
                     {
-                        byte[] Logo = null;
-                        Logo = GetLogoBytes("logo.jpg");
+                        byte[] Logo = GetLogoBytes("logo.jpg");
                         if (buffer != null)
                         {
                             // The logo is appended after any caller buffer, followed by three line
@@ -469,7 +467,7 @@ namespace DORVOLIO.Services
         public static void StartService(string batPath, string arguments = null, string batUpPath = null)
         {
             System.Diagnostics.Process p = new System.Diagnostics.Process();
-            p.StartInfo.FileName = @batPath;
+            p.StartInfo.FileName = batPath;
             if (arguments != null)
             {
                 p.StartInfo.Arguments = arguments;//参数        
@@ -552,7 +550,6 @@ namespace DORVOLIO.Services
         public static string TransESpos(string strOutputData)
         {
             //西班牙语特殊字符：ñ á é í ó ú ¡ ¿ 等
-            string codepage = Chr(11);//CP11
             // The order of these calls does not matter, because the replacement text only holds
             // ASCII and never one of the searched characters. Characters not listed, such as the
             // capital accented vowels, pass through unchanged.
@@ -875,7 +872,7 @@ namespace DORVOLIO.Services
         {
             // prn_LPTFont is sent as the raw GS ! byte (17 means double width and height). The GS
             // ! 0 after CRLF limits the size to this one line.
-            return GS + Chr(0x21) + Chr(Convert.ToInt32(prn_LPTFont)) + CompanyName + CRLF + Chr(0X1D) + Chr(0X21) + Chr(0);
+            return GS + Chr(0x21) + Chr(prn_LPTFont) + CompanyName + CRLF + Chr(0X1D) + Chr(0X21) + Chr(0);
         }
         /// <summary>
         ///  GS !
@@ -889,7 +886,7 @@ namespace DORVOLIO.Services
             // The GS ! byte holds width-1 in the high nibble and height-1 in the low nibble. (1,1)
             // gives 0, (1,2) gives 1, (2,2) gives 17 and (2,3) gives 18. Multipliers from 1 to 8
             // keep each nibble between 0 and 7.
-            int charOut = Convert.ToInt16(System.Math.Pow(2, 4)) * (widthMultiplier - 1) + (heightMultiplier - 1);
+            int charOut = 16 * (widthMultiplier - 1) + (heightMultiplier - 1);
             return GS + "!" + Chr(charOut);
         }
 
@@ -1214,7 +1211,7 @@ namespace DORVOLIO.Services
                         case 1:
                             //字体大小
                             if (PrnHead1)
-                                ticket += GS + Chr(0x21) + Chr(Convert.ToInt32(prn_LPTFont)) + PrinterName + CRLF + Chr(0X1D) + Chr(0X21) + Chr(0);
+                                ticket += GS + Chr(0x21) + Chr(prn_LPTFont) + PrinterName + CRLF + Chr(0X1D) + Chr(0X21) + Chr(0);
 
                             if (PrnHead2)
                             {
@@ -1237,7 +1234,7 @@ namespace DORVOLIO.Services
                         case 2:
                             //字体大小
                             if (PrnHead1)
-                                ticket += GS + Chr(0x21) + Chr(Convert.ToInt32(prn_LPTFont)) + PrinterName + CRLF + Chr(0X1D) + Chr(0X21) + Chr(0);
+                                ticket += GS + Chr(0x21) + Chr(prn_LPTFont) + PrinterName + CRLF + Chr(0X1D) + Chr(0X21) + Chr(0);
 
                             if (PrnHead2)
                             {
@@ -1296,7 +1293,7 @@ namespace DORVOLIO.Services
                 string Prn_Lines = "";
                 try
                 {
-                    for (int i = 0; i <= Convert.ToInt32(NumericUpDownEndTicket);)
+                    for (int i = 0; i <= NumericUpDownEndTicket;)
                     {
                         Prn_Lines += CRLF;
                         i += 1;
@@ -1319,9 +1316,7 @@ namespace DORVOLIO.Services
 
                 // With a null buffer and PrintLogo set, the logo becomes the only buffer and is
                 // sent ahead of the ticket text.
-                string rev = Printer_ESC_POS.ESC_POS_Write(ticket, printer, false, null, PrintLogo, PrintLogoFoot);
-
-                return rev;
+                return Printer_ESC_POS.ESC_POS_Write(ticket, printer, false, null, PrintLogo, PrintLogoFoot);
             }
             catch (Exception ex)
             {
@@ -1378,7 +1373,7 @@ namespace DORVOLIO.Services
                 // this value. For example, 285×100 pixels gives a scale of 2.0 and a 570×200 dot
                 // image. The int casts truncate, so heights are rounded down.
                 double multiplier = 570; // this depends on your printer model. for Beiyang you should use 1000
-                double scale = (double)(multiplier / (double)bitmap.Width);
+                double scale = multiplier / bitmap.Width;
                 var xheight = (int)(bitmap.Height * scale);
                 var xwidth = (int)(bitmap.Width * scale);
                 var dimensions = xwidth * xheight;
@@ -1413,10 +1408,8 @@ namespace DORVOLIO.Services
         }
         public static string GetLogo(string bitmapPath)
         {
-            string commands = "";
             if (!File.Exists(bitmapPath)) return null;
-            var data = GetImageBytes(bitmapPath);
-            return commands + Encoding.GetEncoding("iso-8859-1").GetString(data);
+            return Encoding.GetEncoding("iso-8859-1").GetString(GetImageBytes(bitmapPath));
         }
         public static byte[] GetLogoBytes(string bitmapPath)
         {
@@ -1516,24 +1509,22 @@ namespace DORVOLIO.Services
                 Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\DeviceClasses", true);
                 if (key.SubKeyCount > 0)
                 {
-                    string[] subKeys = null;
-                    subKeys = key.GetSubKeyNames();
+                    string[] subKeys = key.GetSubKeyNames();
                     for (int i = 0, loopTo = subKeys.GetLength(0) - 1; i <= loopTo; i++)
                     {
                         key.Close();
-                        key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\DeviceClasses\" + subKeys[i].ToString(), true);
+                        key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\DeviceClasses\" + subKeys[i], true);
                         if (key.SubKeyCount > 0)
                         {
-                            string[] subKeys1 = null;
-                            subKeys1 = key.GetSubKeyNames();
+                            string[] subKeys1 = key.GetSubKeyNames();
                             for (int i1 = 0, loopTo1 = subKeys1.GetLength(0) - 1; i1 <= loopTo1; i1++)
                             {
-                                if (subKeys1[i1].ToString().IndexOf(UsbName) != -1)
+                                if (subKeys1[i1].IndexOf(UsbName) != -1)
                                 {
                                     // The link is read from the "#" subkey. The first interface
                                     // that opens is returned, and invalid or failing ones move on
                                     // to the next match.
-                                    string valuenames = key.Name + @"\" + subKeys1[i1].ToString() + @"\#";
+                                    string valuenames = key.Name + @"\" + subKeys1[i1] + @"\#";
                                     PrnPort = Microsoft.Win32.Registry.GetValue(valuenames, "SymbolicLink", "")?.ToString();
                                     SafeFileHandle reval = null;
                                     try

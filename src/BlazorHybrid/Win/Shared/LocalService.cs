@@ -104,8 +104,7 @@ namespace BlazorHybrid.Win.Shared
             public string PrintBytes(string printerName, byte[] bytes)
             {
                 var str = System.Text.Encoding.UTF8.GetString(bytes);
-                var ret = Printer_ESC_POS.ESC_POS_Write(str, printerName, false, null, false, false);
-                return ret;
+                return Printer_ESC_POS.ESC_POS_Write(str, printerName, false, null, false, false);
             }
 
 
@@ -172,8 +171,7 @@ namespace BlazorHybrid.Win.Shared
                     }
 
                     var res = await GoCashDroInternal(cmds.Total, cmds.Aliasid);
-                    string jsonResult = res.ObjectToJson();
-                    return jsonResult;
+                    return res.ObjectToJson();
                 }
                 catch (Exception ex)
                 {
@@ -188,8 +186,7 @@ namespace BlazorHybrid.Win.Shared
                 var cashDroWindow = new CashDroWindow();
                 cashDroWindow.Topmost = true;
                 cashDroWindow.Show();
-                var res = await cashDroWindow.Init(total, aliasid, null, false);
-                return res;
+                return await cashDroWindow.Init(total, aliasid, null, false);
             }
 
             public void OpenCashdroSettings()
@@ -256,8 +253,7 @@ namespace BlazorHybrid.Win.Shared
         {
             using var client = new HttpClient();
             var response = await client.GetStringAsync(url);
-            var ds = JsonConvert.DeserializeObject<T>(response)!;
-            return ds!;
+            return JsonConvert.DeserializeObject<T>(response);
         }
         public static string Restart()
         {
