@@ -100,7 +100,7 @@ namespace DORVOLIO.Services
         public static string DLE = Chr(16);
         public static string EOT = Chr(4);
 
-        public static string Prn_Cut = new StringBuilder().Append(Chr(29)).Append("V").Append(Chr(65)).Append(Chr(49)).ToString();
+        public static string Prn_Cut = new StringBuilder().Append(GS).Append("V").Append(Chr(CUT_FULL)).Append(Chr(49)).ToString();
         #region
         public const int GENERIC_WRITE = 0x40000000;  //向端口写入数据
         public const int GENERIC_READ = unchecked((int)0x80000000);//向端口读取数据
@@ -152,7 +152,7 @@ namespace DORVOLIO.Services
         {
             if (string.IsNullOrEmpty(Content)) return "";
             // Centring stays in effect after the barcode, just as in QrCode.
-            string strOutputData = ESC + "a" + Chr(1);
+            string strOutputData = ESC + "a" + Chr(JUSTIFY_CENTER);
             // The height argument is sent as text right after GS H, so the default "2" sends the
             // character '2', followed by attChr. In the GS k that follows, the length byte also
             // counts the two bytes 123, 66 ("{B") placed ahead of Content, which select CODE128
@@ -184,7 +184,7 @@ namespace DORVOLIO.Services
             if (string.IsNullOrEmpty(Content)) return "";
             // ESC a 1 centres the symbol. Alignment is not set back afterwards, so the lines that
             // follow stay centred until another ESC a.
-            string strOutputData = ESC + "a" + Chr(1);
+            string strOutputData = ESC + "a" + Chr(JUSTIFY_CENTER);
             int i = 1;
             if (makemodel == 1)
             {
@@ -872,7 +872,7 @@ namespace DORVOLIO.Services
         {
             // prn_LPTFont is sent as the raw GS ! byte (17 means double width and height). The GS
             // ! 0 after CRLF limits the size to this one line.
-            return GS + Chr(0x21) + Chr(prn_LPTFont) + CompanyName + CRLF + Chr(0X1D) + Chr(0X21) + Chr(0);
+            return GS + Chr(0x21) + Chr(prn_LPTFont) + CompanyName + CRLF + GS + Chr(0X21) + Chr(0);
         }
         /// <summary>
         ///  GS !
@@ -922,9 +922,9 @@ namespace DORVOLIO.Services
         /// <summary>
         /// 切纸
         /// </summary>
-        public static string CutD(int mode = 65, int lines = 3) => GS + "V" + Chr(mode) + Chr(lines);
+        public static string CutD(int mode = CUT_FULL, int lines = 3) => GS + "V" + Chr(mode) + Chr(lines);
 
-        public static void Cut(int mode = 65, int lines = 3)
+        public static void Cut(int mode = CUT_FULL, int lines = 3)
         {
             OutputData += CutD(mode, lines);
         }
@@ -1211,7 +1211,7 @@ namespace DORVOLIO.Services
                         case 1:
                             //字体大小
                             if (PrnHead1)
-                                ticket += GS + Chr(0x21) + Chr(prn_LPTFont) + PrinterName + CRLF + Chr(0X1D) + Chr(0X21) + Chr(0);
+                                ticket += GS + Chr(0x21) + Chr(prn_LPTFont) + PrinterName + CRLF + GS + Chr(0X21) + Chr(0);
 
                             if (PrnHead2)
                             {
@@ -1234,7 +1234,7 @@ namespace DORVOLIO.Services
                         case 2:
                             //字体大小
                             if (PrnHead1)
-                                ticket += GS + Chr(0x21) + Chr(prn_LPTFont) + PrinterName + CRLF + Chr(0X1D) + Chr(0X21) + Chr(0);
+                                ticket += GS + Chr(0x21) + Chr(prn_LPTFont) + PrinterName + CRLF + GS + Chr(0X21) + Chr(0);
 
                             if (PrnHead2)
                             {
